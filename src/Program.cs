@@ -1,0 +1,23 @@
+using System;
+using System.Net.Sockets;
+
+namespace tormedor.asteroids {
+    internal class Program {
+        static void Main(string[] args) {
+            Console.WriteLine("Tormedor's Asteroids Player");
+            // The first argument replaces the default server. It goes through IPAddress.Parse, so
+            // it must be an IP literal, not a host name.
+            string server = "127.0.0.1";
+            if (args.Length > 0)
+                server = args[0];
+
+            Console.WriteLine(server);
+            Player player = new Player(server, 1979);
+
+            player.Run();
+
+            // Keeps the console window open after Run returns on the end message.
+            Console.ReadLine();
+        }
+    }
+}
