@@ -300,6 +300,9 @@ namespace tormedor.asteroids {
                         case OpCodes.JSRL:
 
                             if (op.IsLive) {
+                                // The first life marker ends the right-aligned score digits.
+                                if (isPunkteAngabeFound)
+                                    gameFrame.Score = int.Parse(s);
                                 gameFrame.Ships++;
                                 isPunkteAngabeFound = false;
                             }

@@ -14,7 +14,11 @@ namespace tormedor.asteroids {
             Console.WriteLine(server);
             Player player = new Player(server, 1979);
 
-            player.Run();
+            // A second argument "dump" prints every frame's instructions instead of playing.
+            if (args.Length > 1 && args[1] == "dump")
+                player.Dump();
+            else
+                player.Run();
 
             // Keeps the console window open after Run returns on the end message.
             Console.ReadLine();
