@@ -91,6 +91,7 @@ namespace GameHost {
                     Keys keys = (Keys)request[6];
                     Step(keys);
                     Console.WriteLine("frame {0} keys {1} d {2} objects {3} score {4}", frame, keys, direction, objects.Count, score);
+                    frame++;
                 }
             }
         }
@@ -206,7 +207,6 @@ namespace GameHost {
                 if (hit != null || --s.Life == 0)
                     shots.Remove(s);
             }
-            frame++;
         }
 
         static void Move(Item o) {
