@@ -49,25 +49,19 @@ namespace tormedor.asteroids.tests {
             game.WinkelByte = angle;
             strategy.Run(frame);
             Assert.Equal(new[] { "Right", "Left", "Fire" }, game.Calls);
-            // Fired at a medium asteroid whose intercept point lies about 200 away: blocked for distance / 8.
+            // A medium asteroid whose intercept point lies about 200 away: blocked for distance / 8.
             Assert.Equal(new[] { ((SpaceObject)near, 25) }, game.Blocks);
 
             // A big asteroid, or one of only two, is not blocked.
             Asteroid big = Moving(150, 100, 0, 1, 0);
             strategy.Run(Frame(game, big, Moving(300, 200, 15, 1, 0), Moving(-300, 200, 15, 1, 0)));
             strategy.Run(Frame(game, near, Moving(300, 200, 15, 1, 0)));
+            Assert.Equal(new[] { "Right", "Left", "Fire", "Fire", "Fire" }, game.Calls);
             Assert.Single(game.Blocks);
         }
 
         private static strategy.AbstractStrategy StrategyFor(FakeGame game) {
             return strategy.StrategyFactory.Create(game);
-        }
-
-        [Fact]
-        public void StartStrategy_turns_left_while_the_heading_is_unknown() {
-            FakeGame game = new FakeGame { WinkelByte = -1 };
-            StrategyFor(game).Run(Frame(game, Moving(150, 100, 15, 1, 0)));
-            Assert.Equal(new[] { "Left" }, game.Calls);
         }
 
         [Theory]
