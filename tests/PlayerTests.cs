@@ -38,12 +38,11 @@ namespace tormedor.asteroids.tests {
             List<KeyCode> sent = new List<KeyCode>();
             int heading = 0;
             Player player = null;
-            Task run = null;
 
             string output = WithOutput(() => {
                 using (UdpClient host = TestFrames.Host("127.0.0.1", 0)) {
                     player = new Player("127.0.0.1", ((IPEndPoint)host.Client.LocalEndPoint).Port);
-                    run = Task.Run(player.Run);
+                    Task run = Task.Run(player.Run);
                     IPEndPoint remote = new IPEndPoint(IPAddress.Any, 0);
                     for (int frame = 0; frame < 60; frame++) {
                         byte[] request = TestFrames.Request(host, ref remote);

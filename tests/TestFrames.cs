@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using tormedor.asteroids;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -64,11 +63,7 @@ namespace tormedor.asteroids.tests {
         }
 
         public BinaryReader Reader() {
-            MemoryStream stream = new MemoryStream();
-            foreach (ushort word in Words)
-                stream.Write(BitConverter.GetBytes(word), 0, 2);
-            stream.Position = 0;
-            return new BinaryReader(stream);
+            return new BinaryReader(new MemoryStream(Packet(0)));
         }
 
         /// <summary>
