@@ -531,9 +531,9 @@ namespace tormedor.asteroids {
             // intercept.
             Vector shotSpeed = Vector.CreateCartesian(spaceObject.Dx, spaceObject.Dy);
             // Ratio of shot speed to object speed, with 8 as the shot speed. An object moving 4
-            // per step gives 2.
+            // per step gives 2. An object that doesn't move is hit where it is.
             double shotInSec = 8 / shotSpeed.Length;
-            Vector delta = MathUtils.GetDeltaAngle(target, shotSpeed, shotInSec);
+            Vector delta = shotSpeed.Length == 0 ? target : MathUtils.GetDeltaAngle(target, shotSpeed, shotInSec);
             // No intercept solution, so the caller also gets null.
             if (delta == null) return null;
             // Wraps x into -512..511 across a 1024-wide field, so a point past one edge is aimed

@@ -127,16 +127,22 @@ namespace tormedor.asteroids {
             double t2 = z3 / (z4 * z1) - Math.Sqrt(m);
 
             double t;
-            // When both roots are positive, the earlier meeting is used. Otherwise the larger root
-            // is used, which is the positive one when the signs differ.
-            if (t1 > 0 && t2 > 0) t=Math.Min(t1, t2);
+            // Equal speeds (z4 = 0) leave the linear -2(a·b)·t - |a|² = 0. When both roots are
+            // positive, the earlier meeting is used. Otherwise the larger root is used, which is
+            // the positive one when the signs differ.
+            if (z4 == 0) t = -z2 / (2 * z3);
+            else if (t1 > 0 && t2 > 0) t=Math.Min(t1, t2);
             else t=Math.Max(t1, t2);
+            // A meeting only in the past (both roots negative), or none at all (NaN), is no
+            // intercept.
+            if (!(t >= 0)) {
+                return null;
+            }
 
             double x = ax + t * dx;
             double y = ay + t * dy;
-            // (int)(v + 0.5) rounds half up for non-negative values, but negative ones truncate
-            // toward zero after the shift, so -2.7 becomes -2.
-            Vector target=Vector.CreateCartesian((int)(x+0.5), (int)(y+0.5));
+            // Rounds half up, for negative values too: -2.7 becomes -3.
+            Vector target=Vector.CreateCartesian((int)Math.Floor(x+0.5), (int)Math.Floor(y+0.5));
             return target;
     
         }

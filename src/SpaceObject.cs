@@ -72,11 +72,11 @@ namespace tormedor.asteroids
 
                 if (first != null)
                 {
-                    // The offset from the oldest frame to this one, divided by i, becomes Dx and
-                    // Dy. With no previous frame the old values stay.
+                    // The offset from the oldest frame to this one, divided by the i - 1 frames it
+                    // spans, becomes Dx and Dy. With no previous frame the old values stay.
                     Point diff = first.GetDelta(this);
-                    Dx = (double)diff.X / i;
-                    Dy = (double)diff.Y / i;
+                    Dx = (double)diff.X / (i - 1);
+                    Dy = (double)diff.Y / (i - 1);
                 }
             }
         }

@@ -47,9 +47,9 @@ namespace tormedor.asteroids {
         /// </summary>
         public override string ToString() {
             if (OpCode == OpCodes.LABS || OpCode == OpCodes.VCTR)
-                return string.Format("{0:X4} {1:X4}  {2} {3:10} {4}", word1, word2, Operator, OperandsToString, Comment);
+                return string.Format("{0:X4} {1:X4}  {2} {3,-10} {4}", word1, word2, Operator, OperandsToString, Comment);
             else
-                return string.Format("{0:X4}       {1} {2:10} {3}", word1, Operator, OperandsToString, Comment);
+                return string.Format("{0:X4}       {1} {2,-10} {3}", word1, Operator, OperandsToString, Comment);
         }
 
         public Operands Operands { get { return operands; } }

@@ -30,11 +30,12 @@ namespace tormedor.asteroids.tests {
             current.MotionDetection(previous, 1);
 
             Assert.Equal(medium.Id, medium2.Id);
-            Assert.True(medium2.Dx > 0 && medium2.Dy == 0);
+            // Moved 4 in one frame: 4 a frame.
+            Assert.Equal((4.0, 0.0), (medium2.Dx, medium2.Dy));
             // small2 lies nearest the old medium asteroid but takes the small one's id: only equal sizes match.
             Assert.Equal(small.Id, small2.Id);
             Assert.Equal(previous.Ufo.Id, current.Ufo.Id);
-            Assert.True(current.Ufo.Dx > 0);
+            Assert.Equal(3.0, current.Ufo.Dx);
             Assert.DoesNotContain(big.Id, new[] { -1, medium.Id, small.Id, previous.Ufo.Id });
         }
     }

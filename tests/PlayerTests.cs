@@ -113,12 +113,12 @@ namespace tormedor.asteroids.tests {
             string[] lines = output.Split(Environment.NewLine).Select(line => line.TrimEnd()).ToArray();
             Assert.Equal(new[] {
                 "A000 0000  LABS (0, 0), s0",
-                "C852       JSRL $852 ; Copyright",
+                "C852       JSRL $852       ; Copyright",
                 "A36C 1064  LABS (100, 876), s1",
                 "CB2C       JSRL $B2C",
-                "CB2E       JSRL $B2E ; 1",
+                "CB2E       JSRL $B2E       ; 1",
             }, lines.Skip(2).Take(5));
-            Assert.Contains("CA6D       JSRL $A6D ; Schiff", lines);
+            Assert.Contains("CA6D       JSRL $A6D       ; Schiff", lines);
             Assert.Equal(new[] { "B000       HALT", "---------------------------------" }, lines.Skip(14).Take(2));
         }
     }

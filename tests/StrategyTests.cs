@@ -58,6 +58,22 @@ namespace tormedor.asteroids.tests {
             strategy.Run(Frame(game, near, Moving(300, 200, 15, 1, 0)));
             Assert.Equal(new[] { "Right", "Left", "Fire", "Fire", "Fire" }, game.Calls);
             Assert.Single(game.Blocks);
+
+            // The shorter way across byte 0: from byte 2 to a target near byte 251 is a right turn.
+            game.WinkelByte = 2;
+            strategy.Run(Frame(game, Moving(300, -115, 15, 1, 0)));
+            Assert.Equal("Right", game.Calls[5]);
+        }
+
+        [Theory]
+        [InlineData(100, 50, 0, 0, "(100, 50)")]
+        [InlineData(200, 0, -8, 0, "(96, 0)")]
+        [InlineData(100, 0, 10, 0, "none")]
+        public void GetTarget_aims_where_a_shot_meets_a_still_an_equally_fast_or_a_fleeing_object(int x, int y, int dx, int dy, string expected) {
+            // Shots fly 8 a frame: the still object is hit where it is, the one coming at 8 halfway,
+            // and the one fleeing at 10 never.
+            Vector target = GameUtils.GetTarget(new Asteroid(x, y, 15, 1) { Dx = dx, Dy = dy });
+            Assert.Equal(expected, target == null ? "none" : string.Format("({0}, {1})", target.X, target.Y));
         }
 
         private static strategy.AbstractStrategy StrategyFor(FakeGame game) {

@@ -82,9 +82,9 @@ namespace tormedor.asteroids.strategy
             else
             {
                 // Turns Right when the target lies less than half of the 256-step circle below the
-                // current byte, otherwise Left. For example, 20 to 10 turns right and 10 to 250
-                // turns left.
-                if (winkelByte > target.Angle && winkelByte - target.Angle < 128)
+                // current byte, counting across 0, otherwise Left. For example, 20 to 10 and 10 to
+                // 250 turn right, and 250 to 10 turns left.
+                if ((winkelByte - target.Angle + 256) % 256 < 128)
                 {
                     Controller.Right();
                 }
