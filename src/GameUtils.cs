@@ -288,9 +288,9 @@ namespace tormedor.asteroids {
             sortedAngles = new SortedList<double, int>();
             // 4.21875 × 256 = 1080, so the bytes sweep three full turns. Example: byte 64 gives
             // 270°, stored as -90°; byte 128 gives 540°, stored as 180°.
-            double degreeToIndex = 4.21875;
+            double degreesPerByte = 4.21875;
             for (int i = 0; i < 256; i++) {
-                double angle = MathUtils.NormalizeAngle(i * degreeToIndex);
+                double angle = MathUtils.NormalizeAngle(i * degreesPerByte);
                 angles[i] = angle;
                 // SortedList.Add throws on a duplicate key. Two products can only coincide modulo
                 // 360 when their indices are 256 apart. Only byte 128 lands exactly on 180, which
@@ -527,23 +527,22 @@ namespace tormedor.asteroids {
             double tx = spaceObject.X + spaceObject.Dx;
             double ty = spaceObject.Y + spaceObject.Dy;
             Vector target = Vector.CreateCartesian(tx, ty);
-            // Despite the name, this is the object's own velocity; it is the moving term of the
-            // intercept.
-            Vector shotSpeed = Vector.CreateCartesian(spaceObject.Dx, spaceObject.Dy);
+            // The object's own velocity, the moving term of the intercept.
+            Vector velocity = Vector.CreateCartesian(spaceObject.Dx, spaceObject.Dy);
             // Ratio of shot speed to object speed, with 8 as the shot speed. An object moving 4
             // per step gives 2. An object that doesn't move is hit where it is.
-            double shotInSec = 8 / shotSpeed.Length;
-            Vector delta = shotSpeed.Length == 0 ? target : MathUtils.GetDeltaAngle(target, shotSpeed, shotInSec);
+            double speedRatio = 8 / velocity.Length;
+            Vector intercept = velocity.Length == 0 ? target : MathUtils.GetIntercept(target, velocity, speedRatio);
             // No intercept solution, so the caller also gets null.
-            if (delta == null) return null;
+            if (intercept == null) return null;
             // Wraps x into -512..511 across a 1024-wide field, so a point past one edge is aimed
             // at through the other. Example: 600 becomes -424.
-            tx = delta.X;
+            tx = intercept.X;
             while (tx < -512) tx += 1024;
             while (tx >= 512) tx -= 1024;
 
             // Wraps y into -384..383 across a 768-high field. Example: -400 becomes 368.
-            ty = delta.Y;
+            ty = intercept.Y;
             while (ty < -384) ty += 768;
             while (ty >= 384) ty -= 768;
 

@@ -95,13 +95,13 @@ namespace tormedor.asteroids {
         }
 
         /// <summary>
-        /// Gets the delta angle to hit a target using the half of combined length of a and b.
+        /// Gets the point where a shot meets a target that starts at a and moves by b each step.
         /// </summary>
-        /// <param name="a">The effect vector.</param>
-        /// <param name="b">The target vector.</param>
-        /// <param name="speed">The speed factor of the vector a.</param>
+        /// <param name="a">The target's position.</param>
+        /// <param name="b">The target's velocity.</param>
+        /// <param name="speed">The shot's speed as a multiple of the length of b.</param>
         /// <returns></returns>
-        public static Vector GetDeltaAngle(Vector a, Vector b, double speed) {
+        public static Vector GetIntercept(Vector a, Vector b, double speed) {
             // Reads the rounded X and Y, so the inputs are whole numbers.
             double ax = a.X;
             double ay = a.Y;
@@ -111,26 +111,26 @@ namespace tormedor.asteroids {
 
             // Solves |a + t·b| = speed·|b|·t: a point starting at a with velocity b meets
             // something leaving the origin at speed·|b| per step. Rearranged, this is (speed² -
-            // 1)·|b|²·t² - 2(a·b)·t - |a|² = 0, whose roots are z3/(z4·z1) ± √m.
-            double z1 = dx * dx + dy * dy;
-            double z2 = ax * ax + ay * ay;
-            double z3 = ax * dx + ay * dy;
-            double z4 = speed * speed - 1;
-            double z5 = z4 * z4;
-            double m = z2 / (z4 * z1) + z3 * z3 / (z5 * (z1 * z1));
+            // 1)·|b|²·t² - 2(a·b)·t - |a|² = 0, whose roots are (a·b)/((speed² - 1)·|b|²) ± √m.
+            double bSquared = dx * dx + dy * dy;
+            double aSquared = ax * ax + ay * ay;
+            double aDotB = ax * dx + ay * dy;
+            double speedTerm = speed * speed - 1;
+            double speedTermSquared = speedTerm * speedTerm;
+            double m = aSquared / (speedTerm * bSquared) + aDotB * aDotB / (speedTermSquared * (bSquared * bSquared));
             // A negative m means complex roots, and a near-zero m means nearly equal roots; both
             // report no intercept as null.
             if (m <= 0.0000001) {
                 return null;
             }
-            double t1 = z3 / (z4 * z1) + Math.Sqrt(m);
-            double t2 = z3 / (z4 * z1) - Math.Sqrt(m);
+            double t1 = aDotB / (speedTerm * bSquared) + Math.Sqrt(m);
+            double t2 = aDotB / (speedTerm * bSquared) - Math.Sqrt(m);
 
             double t;
-            // Equal speeds (z4 = 0) leave the linear -2(a·b)·t - |a|² = 0. When both roots are
-            // positive, the earlier meeting is used. Otherwise the larger root is used, which is
-            // the positive one when the signs differ.
-            if (z4 == 0) t = -z2 / (2 * z3);
+            // Equal speeds (speedTerm = 0) leave the linear -2(a·b)·t - |a|² = 0. When both roots
+            // are positive, the earlier meeting is used. Otherwise the larger root is used, which
+            // is the positive one when the signs differ.
+            if (speedTerm == 0) t = -aSquared / (2 * aDotB);
             else if (t1 > 0 && t2 > 0) t=Math.Min(t1, t2);
             else t=Math.Max(t1, t2);
             // A meeting only in the past (both roots negative), or none at all (NaN), is no

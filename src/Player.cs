@@ -127,8 +127,8 @@ namespace tormedor.asteroids {
             prevGame = null;
 
             AbstractStrategy strategy = null;
-            int cnt2 = 0;
-            int cnt1 = 0;
+            int resyncFailures = 0;
+            int latencyCount = 0;
             timer.Start();
             time = 0;
             int cnt = 0;
@@ -150,7 +150,7 @@ namespace tormedor.asteroids {
                     Console.WriteLine(message);
 
                     Console.WriteLine("Total time={0:F1} min / Score = {1}", watch.ElapsedMilliseconds / 60000.0, currentGame != null ? (object)currentGame.Score : "-");
-                    Console.WriteLine("Latency #={0} Syncs#={1}", cnt1, cnt2);
+                    Console.WriteLine("Latency #={0} Syncs#={1}", latencyCount, resyncFailures);
                     watch.Stop();
                     watch.Reset();
                     return;
@@ -166,7 +166,7 @@ namespace tormedor.asteroids {
                     latency = lastPing - frame.Ping;
 
                 if (latency != 0) {
-                    cnt1++;
+                    latencyCount++;
                 }
                 else lastPing++;
 
@@ -181,8 +181,8 @@ namespace tormedor.asteroids {
                     time = 0;
                     lastFireTime = time;
                     lastHyperTime = time;
-                    cnt1 = 0;
-                    cnt2 = 0;
+                    latencyCount = 0;
+                    resyncFailures = 0;
                 }
 
                 keys = KeyCode.None;
@@ -209,7 +209,7 @@ namespace tormedor.asteroids {
                     else { // Vergleichen
                         // Once the heading is tracked, the frame is first checked against the
                         // prediction. If Resync returns -1, sampling restarts and the loss is
-                        // counted in cnt2. Otherwise each left adds one and each right subtracts
+                        // counted in resyncFailures. Otherwise each left adds one and each right subtracts
                         // one, modulo 256.
                         if (signalRight || signalLeft) {
                             int interpretedByte = winkelByte;
@@ -218,7 +218,7 @@ namespace tormedor.asteroids {
                                 if (winkelByte == -1) {
                                     Console.WriteLine('*');
                                     ResetWinkelByte();
-                                    cnt2++;
+                                    resyncFailures++;
                                 }
                             }
 
