@@ -49,9 +49,7 @@ namespace tormedor.asteroids
         {
             if (Ship == null)
                 return -1;
-            var velocity = new Point((int)Ship.Dx, (int)Ship.Dy);
-
-            return GameUtils.Resync(winkelByte, velocity);
+            return GameUtils.Resync(winkelByte, new Point((int)Ship.Dx, (int)Ship.Dy));
         }
 
         public void Add(Asteroid asteroid)
@@ -328,8 +326,7 @@ namespace tormedor.asteroids
         IEnumerable<SpaceObject> GetMatched(SpaceObject other)
         {
             // Deferred query: it reads asteroids when enumerated, not when called.
-            var result = from asteroid in asteroids where asteroid.CompareTo(other) == 0 select asteroid;
-            return result;
+            return from asteroid in asteroids where asteroid.CompareTo(other) == 0 select asteroid;
         }
 
         List<SpaceObject> asteroids;

@@ -560,10 +560,8 @@ namespace tormedor.asteroids {
         public static bool IsHitTest(Vector target, int dest, SpaceObject spaceObject) {
             double destAngle = MathUtils.NormalizeAngle(ByteToAngle(dest));
             double dstangle = MathUtils.NormalizeAngle(target.Angle);
-            // Dividing by 1d makes the radius a double, which selects the single-radius
-            // GetHitAngle overload; no ship radius is added here.
-            double radius = spaceObject.GetRadius() / 1d;
-            double hitAngle = MathUtils.GetHitAngle(target, radius);
+            // The single-radius GetHitAngle: no ship radius is added here.
+            double hitAngle = MathUtils.GetHitAngle(target, spaceObject.GetRadius());
             double delta2 = MathUtils.AngleDelta(dstangle, destAngle);
             // Hits when the byte's direction lies within the truncated cone atan(radius /
             // distance) around the target direction.

@@ -142,9 +142,7 @@ namespace tormedor.asteroids {
             double x = ax + t * dx;
             double y = ay + t * dy;
             // Rounds half up, for negative values too: -2.7 becomes -3.
-            Vector target=Vector.CreateCartesian((int)Math.Floor(x+0.5), (int)Math.Floor(y+0.5));
-            return target;
-    
+            return Vector.CreateCartesian((int)Math.Floor(x+0.5), (int)Math.Floor(y+0.5));
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace tormedor.asteroids {
             // Both coordinates are unsigned 10-bit values (0..1023) with no sign bit, and dx comes
             // from word2 while dy comes from word1. vz is the top four bits of word2, and sf stays
             // 0.
-            return new Operands((ushort)(word2 & 0x3FF), (ushort)(word1 & 0x3FF), 0, (ushort)(word2 >> 12));
+            return new Operands(word2 & 0x3FF, word1 & 0x3FF, 0, word2 >> 12);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace tormedor.asteroids {
         public static Operands CreateSVEC(ushort word1) {
             // Bits 8-9 stay in place, so the magnitude of dy is 0, 256, 512 or 768; bit 10 negates
             // it.
-            short dy = (short)((word1 & 0x0300));
+            short dy = (short)(word1 & 0x0300);
             if ((word1 & 0x400) != 0) dy = (short)-dy;
             // Bits 0-1 are shifted into the same 256-unit steps; bit 2 negates dx.
             short dx = (short)((word1 & 3) << 8);
@@ -97,7 +97,7 @@ namespace tormedor.asteroids {
             int sf = ((word1 & 0x08) >> 2) | ((word1 & 0x800) >> 11);
             sf = sf + 2;
             // Bits 4-7, giving 0..15.
-            int vz = (byte)((word1 & 0xf0) >> 4);
+            int vz = (word1 & 0xf0) >> 4;
             return new Operands(dx, dy, sf, vz);
         }
 

@@ -122,16 +122,13 @@ namespace tormedor.asteroids {
         public void Run() {
 
             var watch = new System.Diagnostics.Stopwatch();
-            var timer = new System.Diagnostics.Stopwatch();
 
             prevGame = null;
 
             AbstractStrategy strategy = null;
             int resyncFailures = 0;
             int latencyCount = 0;
-            timer.Start();
             time = 0;
-            int cnt = 0;
             currentGame = null;
 
             keys = KeyCode.None;
@@ -142,12 +139,10 @@ namespace tormedor.asteroids {
                 SendPacket(keys);
                 FramePacket frame = ReceivePacket();
 
-                string message;
                 // A packet under 100 bytes is treated as a text message that ends the session. The
                 // stats are printed and Run returns.
                 if (frame.Buffer.Length < 100) {
-                    message = new ASCIIEncoding().GetString(frame.Buffer);
-                    Console.WriteLine(message);
+                    Console.WriteLine(new ASCIIEncoding().GetString(frame.Buffer));
 
                     Console.WriteLine("Total time={0:F1} min / Score = {1}", watch.ElapsedMilliseconds / 60000.0, currentGame != null ? (object)currentGame.Score : "-");
                     Console.WriteLine("Latency #={0} Syncs#={1}", latencyCount, resyncFailures);
@@ -209,12 +204,11 @@ namespace tormedor.asteroids {
                     else { // Vergleichen
                         // Once the heading is tracked, the frame is first checked against the
                         // prediction. If Resync returns -1, sampling restarts and the loss is
-                        // counted in resyncFailures. Otherwise each left adds one and each right subtracts
-                        // one, modulo 256.
+                        // counted in resyncFailures. Otherwise each left adds one and each right
+                        // subtracts one, modulo 256.
                         if (signalRight || signalLeft) {
-                            int interpretedByte = winkelByte;
-                            if (currentGame.IsOutOfSync(interpretedByte)) {
-                                winkelByte = currentGame.Resync(interpretedByte);
+                            if (currentGame.IsOutOfSync(winkelByte)) {
+                                winkelByte = currentGame.Resync(winkelByte);
                                 if (winkelByte == -1) {
                                     Console.WriteLine('*');
                                     ResetWinkelByte();
@@ -263,7 +257,6 @@ namespace tormedor.asteroids {
                 }
                 else Start();
 
-                cnt++;
                 // May store null, which forces GenerateIds on the next frame that has a ship.
                 prevGame = currentGame;
             }
@@ -288,7 +281,7 @@ namespace tormedor.asteroids {
                 string s = string.Empty;
 
                 VectorOperation op = new VectorOperation(reader);
-                while (!(op.OpCode == OpCodes.HALT)) {
+                while (op.OpCode != OpCodes.HALT) {
                     switch (op.OpCode) {
                         case OpCodes.LABS:
                             operands = op.Operands;
@@ -353,7 +346,7 @@ namespace tormedor.asteroids {
             using (Stream stream = new MemoryStream(frame.Buffer))
             using (BinaryReader reader = new BinaryReader(stream)) {
                 VectorOperation op = new VectorOperation(reader);
-                while (!(op.OpCode == OpCodes.HALT)) {
+                while (op.OpCode != OpCodes.HALT) {
                     Console.WriteLine(op);
                     op = new VectorOperation(reader);
                 }

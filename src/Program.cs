@@ -1,5 +1,4 @@
 using System;
-using System.Net.Sockets;
 
 namespace tormedor.asteroids {
     internal class Program {

@@ -17,9 +17,7 @@ namespace tormedor.asteroids.strategy {
                 if (DoRun(currentGame)) {
 
                     if (currentGame.GameState.WinkelByte != -1) {
-                        Target target = null;
-
-                        target = currentGame.SearchNearest(true);
+                        Target target = currentGame.SearchNearest(true);
                         if (target != null)
                             GetInTarget(currentGame, target, true);
                     }

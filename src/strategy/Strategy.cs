@@ -1,5 +1,3 @@
-using tormedor.asteroids;
-
 namespace tormedor.asteroids.strategy
 {
     abstract class AbstractStrategy
