@@ -85,11 +85,11 @@ namespace tormedor.asteroids
         {
             // Same wrap as SpaceObject.GetDelta; results lie in [-512, 512) by [-384, 384).
             int sx = spaceObject.X - Ship.X;
-            while (sx < -512) sx += 1024;
-            while (sx >= 512) sx -= 1024;
+            while (sx < -Const.WIDTH / 2) sx += Const.WIDTH;
+            while (sx >= Const.WIDTH / 2) sx -= Const.WIDTH;
             int sy = spaceObject.Y - Ship.Y;
-            while (sy < -384) sy += 768;
-            while (sy >= 384) sy -= 768;
+            while (sy < -Const.HEIGHT / 2) sy += Const.HEIGHT;
+            while (sy >= Const.HEIGHT / 2) sy -= Const.HEIGHT;
             spaceObject.X = sx;
             spaceObject.Y = sy;
         }

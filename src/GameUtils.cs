@@ -538,13 +538,13 @@ namespace tormedor.asteroids {
             // Wraps x into -512..511 across a 1024-wide field, so a point past one edge is aimed
             // at through the other. Example: 600 becomes -424.
             tx = intercept.X;
-            while (tx < -512) tx += 1024;
-            while (tx >= 512) tx -= 1024;
+            while (tx < -Const.WIDTH / 2) tx += Const.WIDTH;
+            while (tx >= Const.WIDTH / 2) tx -= Const.WIDTH;
 
             // Wraps y into -384..383 across a 768-high field. Example: -400 becomes 368.
             ty = intercept.Y;
-            while (ty < -384) ty += 768;
-            while (ty >= 384) ty -= 768;
+            while (ty < -Const.HEIGHT / 2) ty += Const.HEIGHT;
+            while (ty >= Const.HEIGHT / 2) ty -= Const.HEIGHT;
 
 
             return Vector.CreateCartesian(tx, ty);

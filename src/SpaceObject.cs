@@ -95,16 +95,16 @@ namespace tormedor.asteroids
             // Wraps to the shorter way round a 1024 by 768 field. For example, X going from 1000
             // to 10 gives -990, then +1024 = 34.
             int dx = other.X - X;
-            while (dx < -512)
-                dx += 1024;
-            while (dx >= 512)
-                dx -= 1024;
+            while (dx < -Const.WIDTH / 2)
+                dx += Const.WIDTH;
+            while (dx >= Const.WIDTH / 2)
+                dx -= Const.WIDTH;
 
             int dy = other.Y - Y;
-            while (dy < -384)
-                dy += 768;
-            while (dy >= 384)
-                dy -= 768;
+            while (dy < -Const.HEIGHT / 2)
+                dy += Const.HEIGHT;
+            while (dy >= Const.HEIGHT / 2)
+                dy -= Const.HEIGHT;
 
             return new Point(dx, dy);
         }
