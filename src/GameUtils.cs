@@ -559,13 +559,13 @@ namespace tormedor.asteroids {
         /// <returns></returns>
         public static bool IsHitTest(Vector target, int dest, SpaceObject spaceObject) {
             double destAngle = MathUtils.NormalizeAngle(ByteToAngle(dest));
-            double dstangle = MathUtils.NormalizeAngle(target.Angle);
+            double targetAngle = MathUtils.NormalizeAngle(target.Angle);
             // The single-radius GetHitAngle: no ship radius is added here.
             double hitAngle = MathUtils.GetHitAngle(target, spaceObject.GetRadius());
-            double delta2 = MathUtils.AngleDelta(dstangle, destAngle);
+            double delta = MathUtils.AngleDelta(targetAngle, destAngle);
             // Hits when the byte's direction lies within the truncated cone atan(radius /
             // distance) around the target direction.
-            return Math.Abs(delta2) <= hitAngle;
+            return Math.Abs(delta) <= hitAngle;
         }
     }
 }

@@ -278,7 +278,7 @@ namespace tormedor.asteroids {
                 bool isShipFound = false;
                 int x = 0;
                 int y = 0;
-                string s = string.Empty;
+                string scoreDigits = string.Empty;
 
                 VectorOperation op = new VectorOperation(reader);
                 while (op.OpCode != OpCodes.HALT) {
@@ -295,13 +295,13 @@ namespace tormedor.asteroids {
                             if (op.IsLive) {
                                 // The first life marker ends the right-aligned score digits.
                                 if (isPunkteAngabeFound)
-                                    gameFrame.Score = int.Parse(s);
+                                    gameFrame.Score = int.Parse(scoreDigits);
                                 gameFrame.Ships++;
                                 isPunkteAngabeFound = false;
                             }
                             else if (isPunkteAngabeFound) {
                                 if (op.IsDigit) {
-                                    s += op.Digit;
+                                    scoreDigits += op.Digit;
                                 }
                             }
                             else if (op.IsAsteroid) {
